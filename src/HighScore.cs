@@ -105,7 +105,7 @@ public class HighScore : MonoBehaviour
             XDocument xmlDoc = XDocument.Parse(www.text);
             string _c = (from x in xmlDoc.Descendants("results") select x.Attribute("count").Value).ToList()[0];
             count = int.Parse(_c);
-            countpage = count/30;
+            countpage = (count + 29) / 30;
             StartCoroutine(GetMyScore(url_myscore + mark));
 
             IEnumerable<InfoPlayer> info = from x in xmlDoc.Descendants("items")
@@ -129,7 +129,7 @@ public class HighScore : MonoBehaviour
         if (searchpage>countpage || searchpage<0)
         {
             message.text = "Not Found!";
-            LoadPage1();
+            GoToPage(0);
             yield return 0;
             yield break;
         }

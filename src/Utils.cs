@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class Utils
 {
-    public static float Choose(float[] probs)
+    public static float Choose(params float[] probs)
     {
 
         float total = 0;

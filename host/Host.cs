@@ -60,13 +60,13 @@ public static class Host
             return false;
         if (command == "show")
             Show();
-        else if (command == "wait" && w.Length == 2)
-            Engine.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
+        else if (command == "wait" && w.Length == 2 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+            Engine.Run(seconds);
         else if (command == "send" && w.Length >= 3)
             Find(w[1])?.SendMessage(w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null);
         else if (command == "click" && w.Length == 2)
             Find(w[1])?.GetComponent<Button>()?.onClick.Invoke();
-        else if (command == "drag" && (w.Length == 4 || w.Length == 3 && w[2] == "off"))
+        else if (command == "drag" && (w.Length == 3 && w[2] == "off" || w.Length == 4 && OnBoard(w[2], Data.Rows) && OnBoard(w[3], Data.Columns)))
             Drag(Find(w[1]), w);
         else if (command == "key" && w.Length == 2 && Enum.TryParse(w[1], true, out KeyCode key))
             Engine.Press(key);
@@ -79,6 +79,8 @@ public static class Host
             Engine.Frame();
         return !Engine.quit;
     }
+
+    static bool OnBoard(string number, int size) => int.TryParse(number, out int n) && n >= 0 && n < size;
 
     static GameObject Find(string name)
     {

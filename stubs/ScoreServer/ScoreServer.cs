@@ -56,7 +56,6 @@ public class ScoreServer
 
     string Answer(string path, System.Collections.Specialized.NameValueCollection query)
     {
-        List<Player> ranked = players.OrderByDescending(p => p.Score).ToList();
         switch (path)
         {
             case "/sc/score.jsp":
@@ -71,6 +70,7 @@ public class ScoreServer
                 return "OK";
             case "/sc/GetDC":
                 int page = int.TryParse(query["page"], out int n) ? n : 1;
+                List<Player> ranked = players.OrderByDescending(p => p.Score).ToList();
                 return new XElement("results", new XAttribute("count", ranked.Count),
                     ranked.Select((p, i) => new XElement("items",
                         new XElement("id", players.IndexOf(p) + 1), new XElement("name", p.Name), new XElement("score", p.Score),

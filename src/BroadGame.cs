@@ -23,7 +23,7 @@ public class BroadGame : MonoBehaviour {
 	public GameObject rewardPopup;
 	public GameObject rewardFailPopup;
 	private ItemArray items;
-	private string curSave;
+	private string curSave = string.Empty;
 	private int Score, Move, food, gold, pointMove;
 	private GameObject goCoint, goFruit;
 	private bool checkGameover;
@@ -78,7 +78,7 @@ public class BroadGame : MonoBehaviour {
 				break;
 			}
 		}else {
-			// No slot chosen leaves curSave unset, so SaveGame and NoSaveGame write under that
+			// No slot chosen leaves curSave empty, so SaveGame and NoSaveGame write under that
 			// value.
 			InitItemsAndSwapn ();
 		}

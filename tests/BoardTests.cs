@@ -135,6 +135,14 @@ public class BoardTests : Play
     }
 
     [Fact]
+    public void AGameWithNoSlotChosenTakesNoScreenshotAndGoesBackToTheMenu()
+    {
+        Do("send Menu PlayGame", "key escape", "wait 0.1", "send Game OpenMainMenu");
+        Assert.Empty(Directory.GetFiles(data, "*.png"));
+        Assert.Equal("Menu", Engine.sceneName);
+    }
+
+    [Fact]
     public void SettingsInGameTakeTheScreenshotAndContinueStoresMutesAndTheGrid()
     {
         DataStorage.put("Music", "False");

@@ -111,7 +111,7 @@ public static class Host
 
     static string SpriteName(GameObject go) => go.GetComponent<SpriteRenderer>().sprite?.name ?? ".";
 
-    /// <summary>Prints the texts, the open panels, the pictures shown, the board and the two slot pieces.</summary>
+    /// <summary>Prints the texts, the open panels, the pictures shown, the music and mutes, the grid, the board and the two slot pieces.</summary>
     static void Show()
     {
         var live = Engine.Live.ToList();
@@ -123,10 +123,13 @@ public static class Host
         Console.WriteLine("buttons: " + string.Join(", ", live.Where(o => o.GetComponent<Button>() != null).Select(o => o.name)));
         foreach (GameObject go in live.Where(o => o.GetComponent<Animator>()?.state != null))
             Console.WriteLine(go.name + " plays " + go.GetComponent<Animator>().state);
-        foreach (GameObject go in live.Where(o => o.GetComponent<Image>()?.sprite != null))
+        foreach (GameObject go in live.Where(o => o.GetComponent<Image>() is Image image && image.enabled && image.sprite != null))
             Console.WriteLine(go.name + " shows a picture");
+        AudioSource music = SoundManager.instance.musicSource, effects = SoundManager.instance.efxSource;
+        Console.WriteLine("music: " + (music.isPlaying ? music.clip.name : "none") + (music.mute ? " (muted)" : "") + ", effects" + (effects.mute ? " muted" : " on"));
         if (BroadGame.instance == null)
             return;
+        Console.WriteLine("grid: " + (BroadGame.instance.grid.GetComponent<SpriteRenderer>().sprite?.name ?? "none"));
         for (int row = 0; row < Data.Rows; row++)
             Console.WriteLine(string.Join(" ", Enumerable.Range(0, Data.Columns).Select(column => SpriteName(Cell(row, column)).PadRight(6))));
         foreach (GameObject slot in new[] { BroadGame.instance.itemSlotLeft, BroadGame.instance.itemSlotRight }.Where(s => s.activeInHierarchy))

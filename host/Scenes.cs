@@ -67,7 +67,7 @@ public static class Scenes
 
     static List<Sprite> Sprites(string prefix, int count) => Enumerable.Range(0, count).Select(i => Art(prefix + i)).ToList();
 
-    /// <summary>Setting: child 0 holds at 1 to 3 a button each, whose child 0 Image marks sound off, music off, grid on.</summary>
+    /// <summary>Setting: child 0 holds at 1 to 3 a button each, whose child 0 Image, shown while enabled, marks sound off, music off, grid on.</summary>
     static GameObject Setting(GameObject parent)
     {
         GameObject setting = Panel("Setting", parent, typeof(Animator));
@@ -77,6 +77,7 @@ public static class Scenes
         {
             GameObject button = Make(name + "Button", box, typeof(Button));
             Image mark = Make(name, button, typeof(Image)).GetComponent<Image>();
+            mark.sprite = Art("mark");
             button.GetComponent<Button>().onClick.AddListener(() => mark.enabled = !mark.enabled);
         }
         return setting;

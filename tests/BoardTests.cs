@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using LitJson;
@@ -173,14 +172,10 @@ public class BoardTests : Play
     [Fact]
     public void ShareWritesAPngAndHandsItToTheShareIntent()
     {
-        var output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        try { Do("send Menu Save1", "send Game ShareScreenshot", "wait 0.1"); }
-        finally { Console.SetOut(console); }
+        string output = Printed("send Menu Save1", "send Game ShareScreenshot", "wait 0.1");
         string png = Directory.GetFiles(data, "20*.png").Single();
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(png).Take(4));
-        Assert.Contains("ACTION_SEND", output.ToString());
-        Assert.Contains("file://" + png, output.ToString());
+        Assert.Contains("ACTION_SEND", output);
+        Assert.Contains("file://" + png, output);
     }
 }

@@ -36,6 +36,14 @@ public class MenuTests : Play
     }
 
     [Fact]
+    public void ShowPrintsTheMarksThatAreOnTheMusicTheMutesAndTheGrid()
+    {
+        Assert.Contains("SoundOff shows a picture", Printed("send Menu OpenSetting", "click SoundOffButton", "show"));
+        Assert.Contains("music: menu music, effects muted", Printed("send Menu CloseSetting", "show"));
+        Assert.Contains("grid: none", Printed("send Menu Save1", "key escape", "click GridOnButton", "send Game Continues", "show"));
+    }
+
+    [Fact]
     public void SaveSlotsShowTheirPreviewAndOpenANewOrTheSavedBoard()
     {
         Do("send Menu Save1", "key escape", "wait 0.1", "send Game OpenMainMenu", "send Menu OpenMap");

@@ -39,6 +39,17 @@ public abstract class Play : IDisposable
             Host.Execute(line);
     }
 
+    /// <summary>Plays the lines and returns what they print.</summary>
+    protected static string Printed(params string[] lines)
+    {
+        var output = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(output);
+        try { Do(lines); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
     protected static T Get<T>(string name) => GameObject.Find(name).GetComponent<T>();
     protected static string Text(string name) => Get<Text>(name).text;
     protected static bool Open(string name) => GameObject.Find(name) != null;

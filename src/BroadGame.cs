@@ -24,7 +24,7 @@ public class BroadGame : MonoBehaviour {
 	public GameObject rewardFailPopup;
 	private ItemArray items;
 	private string curSave = string.Empty;
-	private int Score, Move, food, gold, pointMove;
+	internal int Score, Move, food, gold, pointMove;
 	private GameObject goCoint, goFruit;
 	private bool checkGameover;
 
@@ -132,11 +132,12 @@ public class BroadGame : MonoBehaviour {
 					}
 					break;
 				case 2:
-					// GetMatchesWithMax already writes the chosen type and level into temp, so no
-					// sprite or type is set here before scoring.
+					// GetMatchesWithMax already writes the chosen type and level into temp, so only
+					// the sprite is set here before scoring.
 					if (temp.GetComponent<ItemScript> ().Type == Data.Types.Empty) {
 						List<GameObject> goes = items.GetMatchesWithMax(temp);
 						if(goes != null) {
+							temp.GetComponent<SpriteRenderer> ().sprite = SetSprite (temp.GetComponent<ItemScript> ().Type, temp.GetComponent<ItemScript> ().Level);
 							item.SetActive (false);
 							AddItemPoint (temp);
 							CheckResult (temp);
@@ -500,6 +501,7 @@ public class BroadGame : MonoBehaviour {
 		screenTexture.ReadPixels (new Rect (0, 0, Screen.width, Screen.height), 0, 0);
 		screenTexture.Apply ();
 		byte[] dataToSave = screenTexture.EncodeToPNG ();
+		Destroy (screenTexture);
 		// Each save slot has one screenshot named after the slot, and a new shot overwrites the
 		// old one.
 		string destination = Path.Combine (Application.persistentDataPath, filename + ".png");

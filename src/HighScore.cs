@@ -126,7 +126,7 @@ public class HighScore : MonoBehaviour
     IEnumerator GetMyProfile()
     {
         message.text = string.Format("Searching...({0})", searchpage);
-        if (searchpage>countpage || searchpage<0)
+        if (searchpage>countpage || searchpage<1)
         {
             message.text = "Not Found!";
             GoToPage(0);
@@ -184,6 +184,10 @@ public class HighScore : MonoBehaviour
                                   Mark = x.Element("mark").Value,
                                   Pos = x.Element("pos").Value
                               }).ToList();
+                for (int i = 0; i < Content.transform.childCount; i++)
+                {
+                    Destroy(Content.transform.GetChild(i).gameObject);
+                }
                 ShowData();
             }
             else
@@ -241,7 +245,8 @@ public class HighScore : MonoBehaviour
 
     void ShowData()
     {
-        page = int.Parse(ListPlayer[0].Pos) / 30+1;
+        if (ListPlayer.Count > 0)
+            page = int.Parse(ListPlayer[0].Pos) / 30+1;
         var w = ItemPlayer.GetComponent<RectTransform>().rect.width;
         var h = ListPlayer.Count * ItemPlayer.GetComponent<RectTransform>().rect.height + 2 * dis_y;
         Content.sizeDelta = new Vector2(w, h);
@@ -332,7 +337,7 @@ public class HighScore : MonoBehaviour
         {
             _name = "Player";
         }
-        _url = string.Format(Global.url_up, PlayerPrefs.GetInt(Global._pf_max_score), _name.Replace(" ", "%20"), SystemInfo.deviceUniqueIdentifier, _email.Replace(" ", "%20"), Global.id);
+        _url = string.Format(Global.url_up, int.Parse(DataStorage.get(Global._pf_max_score)), System.Uri.EscapeDataString(_name), SystemInfo.deviceUniqueIdentifier, System.Uri.EscapeDataString(_email), Global.id);
        
         StartCoroutine(PostHightScore(_url));
     }

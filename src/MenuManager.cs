@@ -190,9 +190,9 @@ public class MenuManager : MonoBehaviour
         texture.LoadImage(bytes);
         try
         {
-            // The crop drops 19% at the bottom and 19% at the top. On an 800-pixel-high screen
+            // The crop drops 19% at the bottom and 19% at the top. On an 800-pixel-high image
             // that is y = 152 and height = 496. The pivot is bottom centre at 1 pixel per unit.
-            Sprite sprite = Sprite.Create(texture, new Rect(0, Screen.height * 0.19f, Screen.width, Screen.height - Screen.height * 0.38f), new Vector2(0.5f, 0), 1.0f);
+            Sprite sprite = Sprite.Create(texture, new Rect(0, texture.height * 0.19f, texture.width, texture.height - texture.height * 0.38f), new Vector2(0.5f, 0), 1.0f);
             image.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite = sprite;
         }catch (UnityException)
         {

@@ -47,7 +47,7 @@ public class UIManager : MonoBehaviour {
             _name = "Player";
         }
         print(int.Parse(DataStorage.get(Global._pf_max_score)));
-        _url = string.Format(Global.url_up, int.Parse(DataStorage.get(Global._pf_max_score)), _name.Replace(" ", "%20"), SystemInfo.deviceUniqueIdentifier, _email.Replace(" ", "%20"), Global.id);
+        _url = string.Format(Global.url_up, int.Parse(DataStorage.get(Global._pf_max_score)), Uri.EscapeDataString(_name), SystemInfo.deviceUniqueIdentifier, Uri.EscapeDataString(_email), Global.id);
         StartCoroutine(PostHightScore(_url));
     }
     public void ResetUI()
@@ -115,12 +115,12 @@ public class UIManager : MonoBehaviour {
             if (i < 250)
             {
                 yield return new WaitForSeconds(0.01f / count);
-                s += 1;
+                s = int.Parse(score.GetComponent<Text>().text) + 1;
                 score.GetComponent<Text>().text = "" + (s);
             }
             else
             {
-                s += count - i;
+                s = int.Parse(score.GetComponent<Text>().text) + count - i;
                 score.GetComponent<Text>().text = "" + (s);
                 break;
             }
@@ -320,7 +320,7 @@ public class UIManager : MonoBehaviour {
     {
         MyAdvertisement.ShowFullNormal();
         GameOver.SetActive(true);
-        int _score = int.Parse(score.GetComponent<Text>().text);
+        int _score = BroadGame.instance.Score;
         GameOver.transform.GetChild(0).GetChild(2).GetChild(4).GetComponent<Text>().text = "" + _score;
         int _food = int.Parse(food.GetComponent<Text>().text);
         GameOver.transform.GetChild(0).GetChild(2).GetChild(5).GetComponent<Text>().text = "" + _food;

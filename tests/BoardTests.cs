@@ -54,7 +54,7 @@ public class BoardTests : Play
         Board(0, 0, 0, "t0t0.0.0.0.0", ".0.0t1.0.0.0", ".0.0t1.0.0.0", Empty, Empty, Empty);
         Slot("SlotLeft", Data.Types.Wood, 0);
         Do("drag SlotLeft 0 2", "wait 3");
-        Assert.Equal("tree2", Sprite(0, 2));
+        Assert.Equal(("tree2", "105"), (Sprite(0, 2), Text("Score")));
         Assert.All(new[] { (0, 0), (0, 1), (1, 2), (2, 2) }, c => Assert.Equal(Data.Types.Empty, Cell(c.Item1, c.Item2).Type));
         Do("send Game OpenMainMenu");
         Assert.Equal(5 + 40 + 60, JsonMapper.ToObject<Maps>(DataStorage.get("Save0")).score);
@@ -93,7 +93,9 @@ public class BoardTests : Play
         Assert.Equal((".", "45", "0"), (Sprite(0, 0), Text("Gold"), Text("Move")));
         Do("drag HelpMagic1 0 1", "wait 1");
         Assert.Equal(("tree2", "35", "1"), (Sprite(0, 1), Text("Gold"), Text("Move")));
-        Do("drag HelpMagic2 0 5", "wait 2");
+        Do("drag HelpMagic2 0 5");
+        Assert.Equal("tree0", Sprite(0, 5));
+        Do("wait 2");
         Assert.Equal(("tree1", ".", "15"), (Sprite(0, 5), Sprite(0, 4), Text("Gold")));
         Assert.True(Locked("HelpMagic2"));
         Do("send Game MagicExit");
@@ -105,16 +107,18 @@ public class BoardTests : Play
     {
         string[] full = Enumerable.Repeat("i0i1i2i0i1i2", 5).Append("i0i1i2i0i1.0").ToArray();
         Board(7, 3, 100, full);
+        Slot("SlotLeft", Data.Types.Wood, 0);
         Do("drag SlotLeft 5 5");
         Assert.True(Open("GameOver"));
-        Assert.Equal(new[] { "100", "3", "7", "110", "110" }, new[] { "ScoreValue", "FoodValue", "GoldValue", "TotalValue", "BestValue" }.Select(Text));
+        Assert.Equal(new[] { "105", "3", "7", "115", "115" }, new[] { "ScoreValue", "FoodValue", "GoldValue", "TotalValue", "BestValue" }.Select(Text));
         Assert.True(Get<Text>("NewBest").enabled);
-        Assert.Equal("110", DataStorage.get("max_score"));
-        Assert.Equal("110", new WWW(Global.url_get.Replace("{0}", "454") + SystemInfo.deviceUniqueIdentifier).text);
+        Assert.Equal("115", DataStorage.get("max_score"));
+        Assert.Equal("115", new WWW(Global.url_get.Replace("{0}", "454") + SystemInfo.deviceUniqueIdentifier).text);
 
         Do("send Game CloseGameover");
-        Assert.Equal(("Menu", "No", "110"), (Engine.sceneName, DataStorage.get("HasSave0"), DataStorage.get("Score")));
+        Assert.Equal(("Menu", "No", "115"), (Engine.sceneName, DataStorage.get("HasSave0"), DataStorage.get("Score")));
         Board(7, 3, 100, full);
+        Slot("SlotLeft", Data.Types.Wood, 0);
         Do("drag SlotLeft 5 5");
         Assert.False(Get<Text>("NewBest").enabled);
     }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,6 +52,10 @@ public class MenuTests : Play
         Assert.Equal("MainMenuSave", Get<Animator>("SelectedGame").state);
         Assert.Equal((480, 496f), (Get<Image>("Preview1").sprite.texture.width, Get<Image>("Preview1").sprite.rect.height));
         Assert.Null(Get<Image>("Preview2").sprite);
+        File.WriteAllBytes(Path.Combine(data, "Save1.png"), new Texture2D(240, 400, TextureFormat.RGB24, false).EncodeToPNG());
+        DataStorage.put("HasSave1", "Yes");
+        Do("send Menu OpenMap");
+        Assert.Equal((400, "Yes"), (Get<Image>("Preview2").sprite.texture.height, DataStorage.get("HasSave0")));
         Do("send Menu CloseMap");
         Assert.Equal("MainMenuPlay", Get<Animator>("SelectedGame").state);
 

@@ -60,7 +60,7 @@ public class ScoreTests : Play
         Players(45, myRank: 40);
         Do("send Menu openHightScore", "wait 1", "send HighScore SearchStage", "wait 2");
         Assert.Equal(2, Get<HighScore>("HighScore").page);
-        Assert.Contains("40", Rows());
+        Assert.Equal(Ranks(31, 45), Rows());
 
         Players(45);
         Do("send Menu openHightScore", "wait 1", "send HighScore SearchStage", "wait 2");

@@ -351,7 +351,7 @@ namespace UnityEngine
             GameObject go = obj as GameObject;
             foreach (Transform child in go?.transform.children.ToList() ?? new List<Transform>())
                 DestroyNow(child.gameObject);
-            foreach (Component c in go?.components.ToList() ?? new List<Component> { (Component)obj })
+            foreach (Component c in go?.components.ToList() ?? (obj is Component only ? new List<Component> { only } : new List<Component>()))
             {
                 if (c is MonoBehaviour b && b.awoken)
                     Call(b, "OnDestroy", new object[0]);
@@ -364,6 +364,7 @@ namespace UnityEngine
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
             }
+            obj.destroyed = true;
         }
 
         /// <summary>Copies an object with its children and components; references into the copy point at the copy.</summary>

@@ -360,7 +360,6 @@ namespace UnityEngine
             }
             if (go != null)
             {
-                go.destroyed = true;
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
             }

@@ -32,12 +32,7 @@ public class DataStorage {
 	public static string get (string key) {
 		// PlayerPrefs returns an empty string for a missing key, so use exist to tell absent from
 		// empty.
-		string temp = PlayerPrefs.GetString (key);
-		if (!string.IsNullOrEmpty (temp)) {
-			return temp;
-		} else {
-			return temp;
-		}
+		return PlayerPrefs.GetString (key);
 	}
 
 	public static bool exist (string key) {

@@ -1,18 +1,13 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using System;
 
 public class ItemArray {
 	private GameObject[,] items = new GameObject[Data.Rows, Data.Columns];
 
 	public GameObject this [int row, int column] {
 		get {
-			try {
-				return items [row, column];
-			} catch (Exception) {
-				throw;
-			}
+			return items [row, column];
 		}
 		set {
 			items [row, column] = value;

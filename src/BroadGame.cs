@@ -194,7 +194,7 @@ public class BroadGame : MonoBehaviour {
 		// arrives. A board with n qualifying pieces takes n × 1.5s to finish.
 		foreach (GameObject go in goes) {
 			if (go.GetComponent<ItemScript> ().Type == Data.Types.Stone) {
-				goCoint = Instantiate (coin) as GameObject;
+				goCoint = Instantiate (coin);
 				goCoint.SetActive (true);
 				goCoint.transform.localPosition = go.transform.position;
 				iTween.ScaleTo (goCoint, iTween.Hash ("x", 1f, "y", 1f, "delay", 0f, "time", 0.5f));
@@ -205,7 +205,7 @@ public class BroadGame : MonoBehaviour {
 				yield return new WaitForSeconds (1.5f);
 				gold = gameObject.GetComponent<UIManager> ().UpdateCoin (coinNumber);
 			} else if (go.GetComponent<ItemScript> ().Type == Data.Types.Wood) {
-				goFruit = Instantiate (fruit) as GameObject;
+				goFruit = Instantiate (fruit);
 				goFruit.SetActive (true);
 				goFruit.transform.localPosition = go.transform.position;
 				iTween.ScaleTo (goFruit, iTween.Hash ("x", 1f, "y", 1f, "delay", 0f, "time", 0.3f));
@@ -339,7 +339,7 @@ public class BroadGame : MonoBehaviour {
 	/// </summary>
 	public GameObject AddItem (GameObject parent) {
 		SoundManager.instance.PlaySingle (sound[0]);
-		GameObject tempItem = Instantiate (itemClick) as GameObject;
+		GameObject tempItem = Instantiate (itemClick);
 		tempItem.transform.SetParent(parent.transform);
 
 
@@ -369,7 +369,7 @@ public class BroadGame : MonoBehaviour {
 		items = new ItemArray ();
 		for (int x = 0; x < Data.Rows; x++) {
 			for (int y = 0; y < Data.Columns; y++) {
-				GameObject tempItem = Instantiate (item) as GameObject;
+				GameObject tempItem = Instantiate (item);
 				tempItem.GetComponent<ItemScript> ().setRandom ();
 				tempItem.transform.SetParent(grid.transform);
 				tempItem.GetComponent<SpriteRenderer> ().sprite = SetSprite (tempItem.GetComponent<ItemScript> ().Type, tempItem.GetComponent<ItemScript> ().Level);
@@ -415,7 +415,7 @@ public class BroadGame : MonoBehaviour {
 			for (int x = 0; x < Data.Rows; x++) {
 				for (int y = 0; y < Data.Columns; y++) {
 					Item item = mps.items [indexItem++];
-					GameObject tempItem = Instantiate (this.item)as GameObject;
+					GameObject tempItem = Instantiate (this.item);
 					// FromData restores row and column from the saved item, so no Assign call is
 					// needed here.
 					tempItem.GetComponent<ItemScript> ().FromData (item);

@@ -59,9 +59,9 @@ public class ItemScript : MonoBehaviour
     public int AddItemText()
     {
         // The smoke is placed 0.2 further along z than the item.
-        GameObject objSmoke = (GameObject)Instantiate(prefSmoke, new Vector3(transform.position.x, transform.position.y, gameObject.transform.position.z + 0.2f), Quaternion.identity);
+        GameObject objSmoke = Instantiate(prefSmoke, new Vector3(transform.position.x, transform.position.y, gameObject.transform.position.z + 0.2f), Quaternion.identity);
         int altnumber = PointAddItem();
-        Add.GetComponent<UnityEngine.UI.Text>().text = "" + altnumber;
+        Add.GetComponent<Text>().text = "" + altnumber;
         Add.GetComponent<Animator>().SetBool("Show", true);
         Destroy(objSmoke, 0.8f);
         return altnumber;
@@ -70,7 +70,7 @@ public class ItemScript : MonoBehaviour
     public int AddItemText(int count)
     {
         int cc = PointAddItem(count);
-        Group.GetComponent<UnityEngine.UI.Text>().text = "" + cc;
+        Group.GetComponent<Text>().text = "" + cc;
         Group.GetComponent<Animator>().SetBool("show", true);
         return cc;
     }

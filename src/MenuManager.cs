@@ -163,7 +163,7 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     public void ShowScreenshort(GameObject image)
     {
-        string _text = image.transform.GetChild(2).GetComponent<UnityEngine.UI.Text>().text;
+        string _text = image.transform.GetChild(2).GetComponent<Text>().text;
 
         if (_text.Equals("Game 1"))
         {

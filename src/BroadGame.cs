@@ -319,7 +319,7 @@ public class BroadGame : MonoBehaviour {
 			item.transform.localScale = Vector3.one * 0.9f;
 
 			// A Choose result of 0 gives Wood, and any other result gives Stone.
-			if (Utils.Choose (60, 40) + 1 == 1) {
+			if (Utils.Choose (60, 40) == 0) {
 				item.GetComponent<SlotScript> ().type = Data.Types.Wood;
 				item.GetComponent<SlotScript> ().level = Mathf.RoundToInt (Utils.Choose (65, 30, 5));
 				item.GetComponent<SpriteRenderer> ().sprite = itemSpriteTrees [item.GetComponent<SlotScript> ().level];
@@ -343,7 +343,7 @@ public class BroadGame : MonoBehaviour {
 		tempItem.transform.SetParent(parent.transform);
 
 
-		if (Utils.Choose (60, 40) + 1 == 1) {
+		if (Utils.Choose (60, 40) == 0) {
 			tempItem.GetComponent<SlotScript> ().type = Data.Types.Wood;
 			tempItem.GetComponent<SlotScript> ().level = Mathf.RoundToInt (Utils.Choose (65, 30, 5));
 			tempItem.GetComponent<SpriteRenderer> ().sprite = itemSpriteTrees [tempItem.GetComponent<SlotScript> ().level];

@@ -258,7 +258,7 @@ public class HighScore : MonoBehaviour
             go.transform.localPosition = new Vector3(0, -i * dis_y + pos_y);
             Image img = go.GetComponent<Image>();
             img.fillOrigin = (i % 2 == 0) ? 0 : 1;
-            StartCoroutine(finish(0, img, ListPlayer[i], (i == ListPlayer.Count - 1) ? true : false));
+            StartCoroutine(finish(0, img, ListPlayer[i], i == ListPlayer.Count - 1));
         }
         var y = (ListPlayer.Count) * dis_y + pos_y;
     }
@@ -285,8 +285,8 @@ public class HighScore : MonoBehaviour
 
             if (last)
             {
-                btnNext.gameObject.SetActive(page < countpage ? true : false);
-                btnPrev.gameObject.SetActive(page > 1 ? true : false);
+                btnNext.gameObject.SetActive(page < countpage);
+                btnPrev.gameObject.SetActive(page > 1);
             }
 
         }

@@ -169,7 +169,7 @@ public class UIManager : MonoBehaviour {
             Color _color = HelpTrees[0].transform.GetChild(0).GetComponent<SpriteRenderer>().color;
             _color.a = food >= count ? 1 : 0.5f;
 
-            go.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled = food >= count ? true : false;
+            go.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled = food >= count;
 
             go.transform.GetChild(0).GetComponent<SpriteRenderer>().color = _color;
             go.transform.GetChild(1).GetChild(0).GetComponent<Text>().color = _color;
@@ -187,7 +187,7 @@ public class UIManager : MonoBehaviour {
             Color _color = HelpMagic[0].transform.GetChild(0).GetComponent<SpriteRenderer>().color;
             _color.a = gold >= count ? 1 : 0.5f;
 
-            go.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled = gold >= count ? true : false;
+            go.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled = gold >= count;
 
             go.transform.GetChild(0).GetComponent<SpriteRenderer>().color = _color;
             go.transform.GetChild(1).GetChild(0).GetComponent<Text>().color = _color;

@@ -260,7 +260,6 @@ public class HighScore : MonoBehaviour
             img.fillOrigin = (i % 2 == 0) ? 0 : 1;
             StartCoroutine(finish(0, img, ListPlayer[i], i == ListPlayer.Count - 1));
         }
-        var y = (ListPlayer.Count) * dis_y + pos_y;
     }
     IEnumerator finish(float value, Image img, InfoPlayer _player, bool last = false)
     {

@@ -70,11 +70,7 @@ public class ItemArray {
 		List<GameObject> goes = new List<GameObject> ();
 		ItemScript goScript = go.GetComponent<ItemScript> ();
 
-		bool leftCornerLeft = false,
-			rightCornerLeft = false, 
-			rightCornerRight = false, 
-			leftcornerRight = false, 
-			isAddDown = true, 
+		bool isAddDown = true, 
 			isAddUp = true;
 
 
@@ -86,11 +82,9 @@ public class ItemArray {
 			}
 			if (goScript.Column > 0 && items [goScript.Row - 1, goScript.Column - 1].GetComponent<ItemScript> ().IsSameType (goScript)) {
 				goes.Add (items [goScript.Row - 1, goScript.Column - 1]);
-				leftCornerLeft = true;
 			}
 			if (goScript.Column < Data.Columns - 1 && items [goScript.Row - 1, goScript.Column + 1].GetComponent<ItemScript> ().IsSameType (goScript)) {
 				goes.Add (items [goScript.Row - 1, goScript.Column + 1]);
-				rightCornerLeft = true;
 			}
 		} else {
 			isAddUp = false;
@@ -105,11 +99,9 @@ public class ItemArray {
 			}
 			if (goScript.Column > 0 && items [goScript.Row + 1, goScript.Column - 1].GetComponent<ItemScript> ().IsSameType (goScript)) {
 				goes.Add (items [goScript.Row + 1, goScript.Column - 1]);
-				rightCornerRight = true;
 			}
 			if (goScript.Column < Data.Columns - 1 && items [goScript.Row + 1, goScript.Column + 1].GetComponent<ItemScript> ().IsSameType (goScript)) {
 				goes.Add (items [goScript.Row + 1, goScript.Column + 1]);
-				leftcornerRight = true;
 			}
 		} else {
 			isAddDown = false;

@@ -92,10 +92,10 @@ public class BroadGame : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Handles dropping the slot piece onto cell temp. A rejected drop returns the piece to its
+	/// Handles dropping the slot piece onto the cell. A rejected drop returns the piece to its
 	/// slot with BackToBegin and changes nothing else.
 	/// </summary>
-	public void UpCell (GameObject temp, GameObject item) {
+	public void UpCell (GameObject cell, GameObject item) {
 		// In the magic helper mode the slot holds a helper. Level 0 clears a wood or stone cell,
 		// level 1 swaps wood and stone, and level 2 fills an empty cell with the best matching
 		// neighbour.
@@ -104,9 +104,9 @@ public class BroadGame : MonoBehaviour {
 				switch (item.GetComponent<SlotScript> ().level) {
 				case 0:
 					// Clearing scores nothing and counts no move; only the slot is refilled.
-					if (temp.GetComponent<ItemScript> ().Type == Data.Types.Stone || temp.GetComponent<ItemScript> ().Type == Data.Types.Wood) {
-						temp.GetComponent<ItemScript> ().Type = Data.Types.Empty;
-						temp.GetComponent<SpriteRenderer> ().sprite = null;
+					if (cell.GetComponent<ItemScript> ().Type == Data.Types.Stone || cell.GetComponent<ItemScript> ().Type == Data.Types.Wood) {
+						cell.GetComponent<ItemScript> ().Type = Data.Types.Empty;
+						cell.GetComponent<SpriteRenderer> ().sprite = null;
 						item.SetActive (false);
 						StartCoroutine (ResetItemLeftRight (item));
 					} else {
@@ -114,33 +114,33 @@ public class BroadGame : MonoBehaviour {
 					}
 					break;
 				case 1:
-					if (temp.GetComponent<ItemScript> ().Type == Data.Types.Empty || temp.GetComponent<ItemScript> ().Type == Data.Types.Other || temp.GetComponent<ItemScript> ().Type == Data.Types.Item) {
+					if (cell.GetComponent<ItemScript> ().Type == Data.Types.Empty || cell.GetComponent<ItemScript> ().Type == Data.Types.Other || cell.GetComponent<ItemScript> ().Type == Data.Types.Item) {
 						item.GetComponent<SlotScript> ().BackToBegin ();
 					} else {
-						if (temp.GetComponent<ItemScript> ().Type == Data.Types.Stone) {
-							temp.GetComponent<ItemScript> ().Type = Data.Types.Wood;
-							temp.GetComponent<SpriteRenderer> ().sprite = SetSprite (temp.GetComponent<ItemScript> ().Type, temp.GetComponent<ItemScript> ().Level);
-						} else if (temp.GetComponent<ItemScript> ().Type == Data.Types.Wood) {
-							temp.GetComponent<ItemScript> ().Type = Data.Types.Stone;
-							temp.GetComponent<SpriteRenderer> ().sprite = SetSprite (temp.GetComponent<ItemScript> ().Type, temp.GetComponent<ItemScript> ().Level);
+						if (cell.GetComponent<ItemScript> ().Type == Data.Types.Stone) {
+							cell.GetComponent<ItemScript> ().Type = Data.Types.Wood;
+							cell.GetComponent<SpriteRenderer> ().sprite = SetSprite (cell.GetComponent<ItemScript> ().Type, cell.GetComponent<ItemScript> ().Level);
+						} else if (cell.GetComponent<ItemScript> ().Type == Data.Types.Wood) {
+							cell.GetComponent<ItemScript> ().Type = Data.Types.Stone;
+							cell.GetComponent<SpriteRenderer> ().sprite = SetSprite (cell.GetComponent<ItemScript> ().Type, cell.GetComponent<ItemScript> ().Level);
 						}
 						item.SetActive (false);
-						AddItemPoint (temp);
-						CheckResult (temp);
+						AddItemPoint (cell);
+						CheckResult (cell);
 						StartCoroutine (ResetItemLeftRight (item));
 						AddMovesPoint ();
 					}
 					break;
 				case 2:
-					// GetMatchesWithMax already writes the chosen type and level into temp, so only
+					// GetMatchesWithMax already writes the chosen type and level into the cell, so only
 					// the sprite is set here before scoring.
-					if (temp.GetComponent<ItemScript> ().Type == Data.Types.Empty) {
-						List<GameObject> goes = items.GetMatchesWithMax(temp);
+					if (cell.GetComponent<ItemScript> ().Type == Data.Types.Empty) {
+						List<GameObject> goes = items.GetMatchesWithMax(cell);
 						if(goes != null) {
-							temp.GetComponent<SpriteRenderer> ().sprite = SetSprite (temp.GetComponent<ItemScript> ().Type, temp.GetComponent<ItemScript> ().Level);
+							cell.GetComponent<SpriteRenderer> ().sprite = SetSprite (cell.GetComponent<ItemScript> ().Type, cell.GetComponent<ItemScript> ().Level);
 							item.SetActive (false);
-							AddItemPoint (temp);
-							CheckResult (temp);
+							AddItemPoint (cell);
+							CheckResult (cell);
 							StartCoroutine (ResetItemLeftRight (item));
 							AddMovesPoint ();
 						}else {
@@ -153,13 +153,13 @@ public class BroadGame : MonoBehaviour {
 				}
 			}
 		} else {
-			if (temp.GetComponent<ItemScript> ().Type == Data.Types.Empty) {
-				temp.GetComponent<ItemScript> ().Type = item.GetComponent<SlotScript> ().type;
-				temp.GetComponent<ItemScript> ().Level = item.GetComponent<SlotScript> ().level;
-				temp.GetComponent<SpriteRenderer> ().sprite = SetSprite (temp.GetComponent<ItemScript> ().Type, temp.GetComponent<ItemScript> ().Level);
+			if (cell.GetComponent<ItemScript> ().Type == Data.Types.Empty) {
+				cell.GetComponent<ItemScript> ().Type = item.GetComponent<SlotScript> ().type;
+				cell.GetComponent<ItemScript> ().Level = item.GetComponent<SlotScript> ().level;
+				cell.GetComponent<SpriteRenderer> ().sprite = SetSprite (cell.GetComponent<ItemScript> ().Type, cell.GetComponent<ItemScript> ().Level);
 				item.SetActive (false);
-				AddItemPoint (temp);
-				CheckResult (temp);
+				AddItemPoint (cell);
+				CheckResult (cell);
 				StartCoroutine (ResetItemLeftRight (item));
 				AddMovesPoint ();
 			} else {
@@ -444,10 +444,10 @@ public class BroadGame : MonoBehaviour {
 			}
 		}
 		maps.items = _items;
-		string javatest = JsonMapper.ToJson (maps);
+		string json = JsonMapper.ToJson (maps);
 		// The data is written before the "Has" flag, so the flag only reads "Yes" after the board
 		// is stored.
-		DataStorage.put (curSave, javatest);
+		DataStorage.put (curSave, json);
 		string has = "Has" + curSave;
 		DataStorage.put (has, "Yes");
 	}

@@ -60,19 +60,19 @@ public class ItemScript : MonoBehaviour
     {
         // The smoke is placed 0.2 further along z than the item.
         GameObject objSmoke = Instantiate(prefSmoke, new Vector3(transform.position.x, transform.position.y, gameObject.transform.position.z + 0.2f), Quaternion.identity);
-        int altnumber = PointAddItem();
-        Add.GetComponent<Text>().text = "" + altnumber;
+        int points = PointAddItem();
+        Add.GetComponent<Text>().text = "" + points;
         Add.GetComponent<Animator>().SetBool("Show", true);
         Destroy(objSmoke, 0.8f);
-        return altnumber;
+        return points;
     }
 
     public int AddItemText(int count)
     {
-        int cc = PointAddItem(count);
-        Group.GetComponent<Text>().text = "" + cc;
+        int points = PointAddItem(count);
+        Group.GetComponent<Text>().text = "" + points;
         Group.GetComponent<Animator>().SetBool("show", true);
-        return cc;
+        return points;
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ public class SlotScript : MonoBehaviour
     public GameObject target = null;
     public Data.Types type ;
     public int level ;
-    GameObject temp;
+    GameObject cell;
 
     void OnMouseDown()
     {
@@ -26,12 +26,12 @@ public class SlotScript : MonoBehaviour
 
     void OnMouseUp()
     {
-        // temp holds the last "Player"-tagged collider entered and is cleared on exit, so
+        // cell holds the last "Player"-tagged collider entered and is cleared on exit, so
         // releasing away from a cell animates the piece back.
-        if (temp != null)
+        if (cell != null)
         {
-            BroadGame.instance.UpCell(temp, gameObject);
-            temp = null;
+            BroadGame.instance.UpCell(cell, gameObject);
+            cell = null;
         }
         else
         {
@@ -48,7 +48,7 @@ public class SlotScript : MonoBehaviour
     {
         if (other.gameObject.tag == "Player")
         {
-            temp = other.gameObject;
+            cell = other.gameObject;
         }
     }
 
@@ -56,7 +56,7 @@ public class SlotScript : MonoBehaviour
     {
         if (other.gameObject.tag == "Player")
         {
-            temp = null;
+            cell = null;
         }
     }
 }

@@ -146,17 +146,17 @@ public class UIManager : MonoBehaviour {
     public int UpdateFoodCount(GameObject go)
     {
         int count = int.Parse(go.transform.parent.GetChild(1).GetChild(0).GetComponent<Text>().text.Split(' ')[0]);
-        int fooId = UpdateFood(-count);
-        ReloadHelpTree(fooId);
-        return fooId;
+        int foodLeft = UpdateFood(-count);
+        ReloadHelpTree(foodLeft);
+        return foodLeft;
     }
 
     public int UpdateGoldCount(GameObject go)
     {
         int count = int.Parse(go.transform.parent.GetChild(1).GetChild(0).GetComponent<Text>().text.Split(' ')[0]);
-        int coinId = UpdateCoin(-count);
-        ReloadHelpGold(coinId);
-        return coinId;
+        int coinLeft = UpdateCoin(-count);
+        ReloadHelpGold(coinLeft);
+        return coinLeft;
     }
 
 

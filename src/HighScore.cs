@@ -213,12 +213,8 @@ public class HighScore : MonoBehaviour
     {
         searchpage = 1;
         if (PlayerPrefs.HasKey(Global._pf_my_page))
-        {
             searchpage = PlayerPrefs.GetInt(Global._pf_my_page);
-            StartCoroutine(GetMyProfile());
-        }
-        else
-            StartCoroutine(GetMyProfile());
+        StartCoroutine(GetMyProfile());
     }
 
     internal void GoToPage(int value)

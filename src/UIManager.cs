@@ -99,8 +99,7 @@ public class UIManager : MonoBehaviour {
 
     public void UpdateScore(int count)
     {
-        int _score = int.Parse(score.GetComponent<Text>().text);
-        StartCoroutine(UpScore(_score, count));
+        StartCoroutine(UpScore(count));
     }
 
     public void UpdateMove(int count)
@@ -108,8 +107,9 @@ public class UIManager : MonoBehaviour {
         move.GetComponent<Text>().text = "" + count;
     }
 
-    IEnumerator UpScore(int s, int count)
+    IEnumerator UpScore(int count)
     {
+        int s;
         for (int i = 0; i < count; i++)
         {
             if (i < 250)

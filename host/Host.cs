@@ -109,7 +109,7 @@ public static class Host
             .Last(c => c.GetComponent<ItemScript>().Row == row && c.GetComponent<ItemScript>().Column == column);
     }
 
-    static string SpriteName(GameObject go) => go.GetComponent<SpriteRenderer>().sprite?.name ?? ".";
+    public static string SpriteName(GameObject go) => go.GetComponent<SpriteRenderer>().sprite?.name ?? ".";
 
     /// <summary>Prints the texts, the open panels, the pictures shown, the music and mutes, the grid, the board and the two slot pieces.</summary>
     static void Show()

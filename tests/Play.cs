@@ -54,7 +54,7 @@ public abstract class Play : IDisposable
     protected static string Text(string name) => Get<Text>(name).text;
     protected static bool Open(string name) => GameObject.Find(name) != null;
     protected static ItemScript Cell(int row, int column) => Host.Cell(row, column).GetComponent<ItemScript>();
-    protected static string Sprite(int row, int column) => Host.Cell(row, column).GetComponent<SpriteRenderer>().sprite?.name ?? ".";
+    protected static string Sprite(int row, int column) => Host.SpriteName(Host.Cell(row, column));
 
     /// <summary>Saves a board in slot 1 and opens it: each cell two letters, . t s i for empty, wood, stone, item, then its level.</summary>
     protected static void Board(int gold, int food, int score, params string[] rows)
